@@ -24,6 +24,9 @@ internal static class CustomDropSound
     /// </summary>
     private static bool _stale = true;
 
+    /// <summary>An MP3 becomes the WAV at the setting's default location, beside the plug-in.</summary>
+    private static string ConvertedPath => (string)Plugin.CfgCustomDropSoundPath.DefaultValue;
+
     public static int VolumePercent
     {
         get => ClampVolume(Plugin.CfgCustomDropSoundVolume?.Value ?? 100f);
@@ -83,10 +86,9 @@ internal static class CustomDropSound
         {
             // ffmpeg writes beside the target first, so a failed conversion leaves the saved WAV
             // as it was.
-            string target = (string)Plugin.CfgCustomDropSoundPath.DefaultValue;
             _converting = path;
-            _conversion = Task.Run(() => Convert(path, target + ".part"));
-            Plugin.Logger.LogInfo("Converting " + path + " to " + target);
+            _conversion = Task.Run(() => Convert(path, ConvertedPath + ".part"));
+            Plugin.Logger.LogInfo("Converting " + path + " to " + ConvertedPath);
         }
         else
         {
@@ -100,15 +102,14 @@ internal static class CustomDropSound
         if (_conversion != null && _conversion.IsCompleted)
         {
             string error = _conversion.Result;
-            string target = (string)Plugin.CfgCustomDropSoundPath.DefaultValue;
             _conversion = null;
             if (error != null)
             {
                 Fail(error);
                 return;
             }
-            File.Move(target + ".part", target, true);
-            TryUse(target);
+            File.Move(ConvertedPath + ".part", ConvertedPath, true);
+            TryUse(ConvertedPath);
         }
 
         if (_stale && _conversion == null && DropSoundModes.Current == DropSoundMode.Custom)

@@ -21,12 +21,10 @@ namespace BepInEx
         {
             GUID = guid;
             Name = name;
-            Version = version;
         }
 
         public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -34,7 +32,6 @@ namespace BepInEx
     {
         public enum DependencyFlags
         {
-            HardDependency = 1,
             SoftDependency = 2,
         }
 

@@ -12,27 +12,19 @@ namespace UnityEngine
 {
     public enum HideFlags
     {
-        None = 0,
         HideAndDontSave = 61,
     }
 
     public enum RenderMode
     {
         ScreenSpaceOverlay,
-        ScreenSpaceCamera,
-        WorldSpace,
     }
 
     public enum KeyCode
     {
         None = 0,
-        RightShift = 303,
-        LeftShift = 304,
-        RightControl = 305,
+        F5 = 286,
         LeftControl = 306,
-        RightAlt = 307,
-        LeftAlt = 308,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
     }
 
     public class Object
@@ -395,9 +387,6 @@ namespace UnityEngine.UI
         public enum Direction
         {
             LeftToRight,
-            RightToLeft,
-            BottomToTop,
-            TopToBottom,
         }
 
         private float _value;
@@ -435,9 +424,7 @@ namespace UnityEngine.UI
     {
         public enum ScaleMode
         {
-            ConstantPixelSize,
             ScaleWithScreenSize,
-            ConstantPhysicalSize,
         }
 
         public ScaleMode uiScaleMode { get; set; }
@@ -458,7 +445,6 @@ namespace TMPro
 
     public enum TextOverflowModes
     {
-        Overflow,
         Ellipsis,
     }
 
