@@ -10,13 +10,15 @@ using Xunit;
 /// <summary>A fresh config folder a test, and what the game has played since a point.</summary>
 internal static class Game
 {
+    public static SpiritValeLootBeams.Plugin Plugin { get; private set; }
+
     public static string Start(string config = null, bool withMenu = true)
     {
         string dir = Path.Combine(Path.GetTempPath(), "lootbeams-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         if (config != null)
             File.WriteAllText(ConfigPath(dir), config);
-        Host.LoadPlugin(dir, withMenu);
+        Plugin = Host.LoadPlugin(dir, withMenu);
         return dir;
     }
 

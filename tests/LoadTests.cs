@@ -13,7 +13,7 @@ public class LoadTests
         Assert.Equal(new[] { "HOTKEYS" }, page.Headers);
         Assert.Equal("F5", Assert.Single(page.Hotkeys).Value.ToString());
 
-        new Plugin().Unload();
+        Game.Plugin.Unload();
         Assert.False(ModConfigMenu.Pages.ContainsKey(Plugin.GUID));
     }
 
@@ -41,5 +41,7 @@ public class LoadTests
     {
         string dir = Game.Start("[1.Categories]\nCustomDropSoundVolume = 900\n");
         Assert.Contains("CustomDropSoundVolume = 500", File.ReadAllText(Game.ConfigPath(dir)));
+        Game.OpenPanel("TabSound");
+        Assert.Equal("Volume 500%", Host.Text("PageSound/VolLabel"));
     }
 }
