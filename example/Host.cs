@@ -1,6 +1,7 @@
 // The host's part, which BepInEx's chainloader and the game do in the real game: load the
 // plug-in, run frames, drop items, click the panel. Used by Program.cs and by the tests.
 using System.Runtime.InteropServices;
+using System.Threading;
 using BepInEx;
 using BepInEx.Unity.IL2CPP;
 using SpiritVale.ModConfig;
@@ -11,7 +12,7 @@ using UnityEngine.UI;
 
 public static class Host
 {
-    public const string MenuGuid = "modder.spiritvale.modconfigmenu";
+    private const string MenuGuid = "modder.spiritvale.modconfigmenu";
 
     private static readonly CameraController Camera = new GameObject("Main Camera").AddComponent<CameraController>();
 
@@ -55,20 +56,21 @@ public static class Host
 
     public static string Text(string path) => Panel.Find(path).GetComponent<TextMeshProUGUI>().text;
 
-    /// <summary>What the file dialog stand-in answers next; null answers as a cancel.</summary>
-    public static void AnswerFileDialog(string path)
+    /// <summary>What the file dialog stand-in answers next.</summary>
+    public static void AnswerFileDialog(string path) => setenv("LOOTBEAMS_OPEN_FILE", path, 1);
+
+    /// <summary>Plays frames while the panel says an MP3 is converting, for ten seconds at most.</summary>
+    public static void FramesWhileConverting()
     {
-        if (path == null)
-            unsetenv("LOOTBEAMS_OPEN_FILE");
-        else
-            setenv("LOOTBEAMS_OPEN_FILE", path, 1);
+        for (int i = 0; i < 200 && Text("PageSound/Status").StartsWith("Converting"); i++)
+        {
+            Thread.Sleep(50);
+            Frame();
+        }
     }
 
     // The native dialog reads the process environment, which Environment.SetEnvironmentVariable
     // does not change on Linux.
     [DllImport("libc")]
     private static extern int setenv(string name, string value, int overwrite);
-
-    [DllImport("libc")]
-    private static extern int unsetenv(string name);
 }

@@ -3,7 +3,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using UnityEngine;
 
 string configDir = Path.Combine(Path.GetTempPath(), "lootbeams-example");
@@ -42,11 +41,7 @@ if (args.Length > 0)
     Host.AnswerFileDialog(Path.GetFullPath(args[0]));
     Host.Click("PageSound/ChooseFile");
     Host.Frame();
-    while (Host.Text("PageSound/Status").StartsWith("Converting"))
-    {
-        Thread.Sleep(50);
-        Host.Frame();
-    }
+    Host.FramesWhileConverting();
     Console.WriteLine("Status: " + Host.Text("PageSound/Status"));
     Drops(ItemType.Equipment);
     before = AudioManager.Instance.Played.Count;

@@ -26,7 +26,6 @@ internal static class DropSoundGate
             PlayWindowActive = false;
     }
 
-    /// <summary>Callers ask only inside the window, or in Mute all.</summary>
     public static bool ShouldBlock(AudioClip clip)
     {
         if (DropSoundModes.Current == DropSoundMode.MuteAll)

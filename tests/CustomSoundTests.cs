@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -34,7 +33,7 @@ public class CustomSoundTests
 
         Choose(mp3);
         Assert.Equal("Converting tone.mp3…", Host.Text("PageSound/Status"));
-        WaitForConversion();
+        Host.FramesWhileConverting();
         Assert.Equal("custom_drop.wav at 100%", Host.Text("PageSound/Status"));
         DropSample("custom_drop");
     }
@@ -51,7 +50,7 @@ public class CustomSoundTests
 
         File.WriteAllText(Path.Combine(dir, "bad.mp3"), "not audio");
         Choose(Path.Combine(dir, "bad.mp3"));
-        WaitForConversion();
+        Host.FramesWhileConverting();
         Assert.StartsWith("Error: ffmpeg failed", Host.Text("PageSound/Status"));
         DropSample("good");
     }
@@ -71,15 +70,6 @@ public class CustomSoundTests
         Game.OpenPanel("TabSound");
         Host.AnswerFileDialog(path);
         Host.Click("PageSound/ChooseFile");
-    }
-
-    private static void WaitForConversion()
-    {
-        for (int i = 0; i < 200 && Host.Text("PageSound/Status").StartsWith("Converting"); i++)
-        {
-            Thread.Sleep(50);
-            Host.Frame();
-        }
     }
 
     /// <summary>Drops an item and returns the first sample of the one clip that played.</summary>

@@ -22,7 +22,7 @@ internal static class Game
         return dir;
     }
 
-    public static string ConfigPath(string dir) => Path.Combine(dir, "local.spiritvale.lootbeams.cfg");
+    public static string ConfigPath(string dir) => Path.Combine(dir, SpiritValeLootBeams.Plugin.GUID + ".cfg");
 
     public static AudioClip[] PlayedSince(int count) =>
         AudioManager.Instance.Played.Skip(count).Select(p => p.Clip).ToArray();
