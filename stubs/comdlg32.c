@@ -1,6 +1,6 @@
 /* Stand-in for Windows' comdlg32.dll: GetOpenFileName answers with the path in the environment
    variable LOOTBEAMS_OPEN_FILE, or as a cancel (0) when it is unset. The struct is the one that
-   src/2.NativeFileDialog.cs marshals: pointer-sized handles and UTF-16 strings. */
+   src/NativeFileDialog.cs marshals: pointer-sized handles and UTF-16 strings. */
 #include <stdint.h>
 #include <stdlib.h>
 
