@@ -28,11 +28,11 @@ internal static class McmIntegration
         // add-on working without the page.
         try
         {
-            if (global::BepInEx.Unity.IL2CPP.IL2CPPChainloader.Instance == null)
+            if (IL2CPPChainloader.Instance == null)
                 return;
             // Checked before touching ModConfigMenu so its types are not needed when the menu
             // plugin is absent.
-            if (!global::BepInEx.Unity.IL2CPP.IL2CPPChainloader.Instance.Plugins.ContainsKey(McmGuid))
+            if (!IL2CPPChainloader.Instance.Plugins.ContainsKey(McmGuid))
                 return;
 
             Register(toggleUi);

@@ -54,11 +54,10 @@ public class Plugin : BasePlugin
         string defaultCustomSound = System.IO.Path.Combine(
             System.IO.Path.GetDirectoryName(typeof(Plugin).Assembly.Location) ?? ".",
             "custom_drop.wav");
-        int defaultDropSoundMode = (int)DropSoundMode.Default;
         CfgDropSoundMode = Config.Bind(
             "1.Categories",
             "DropSoundMode",
-            defaultDropSoundMode,
+            (int)DropSoundMode.Default,
             "0 = Game default, 1 = Custom file, 2 = Mute all drop sounds."
         );
         CfgCustomDropSoundPath = Config.Bind(

@@ -17,7 +17,7 @@ internal static class WavLoader
         // 44 bytes is the smallest canonical header with RIFF, fmt and data chunks.
         if (bytes.Length < 44)
             throw new InvalidDataException("WAV too small.");
-        if (bytes[0] != (byte)'R' || bytes[1] != (byte)'I' || bytes[2] != (byte)'F' || bytes[3] != (byte)'F')
+        if (bytes[0] != 'R' || bytes[1] != 'I' || bytes[2] != 'F' || bytes[3] != 'F')
             throw new InvalidDataException("Not a RIFF WAV.");
 
         int sampleRate = 0;
