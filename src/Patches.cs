@@ -87,9 +87,7 @@ internal static class Patches
                 return true;
 
             // Outside a drop window every sound passes through untouched.
-            if (!DropSoundGate.PlayWindowActive && DropSoundModes.Current != DropSoundMode.MuteAll)
-                return true;
-            if (DropSoundModes.Current == DropSoundMode.MuteAll && !DropSoundGate.PlayWindowActive)
+            if (!DropSoundGate.PlayWindowActive)
                 return true;
 
             if (DropSoundModes.Current == DropSoundMode.Custom)
