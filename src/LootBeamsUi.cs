@@ -294,8 +294,8 @@ namespace SpiritValeLootBeams
             fillAreaRt.anchorMax = Vector2.one;
             fillAreaRt.offsetMin = Vector2.zero;
             fillAreaRt.offsetMax = Vector2.zero;
-            var fillX = Box(fillArea.transform, "Fill", 10f, 10f, 0f, 0.5f, 0, 0, Accent);
-            var fillRt = fillX.GetComponent<RectTransform>();
+            var fill = Box(fillArea.transform, "Fill", 10f, 10f, 0f, 0.5f, 0, 0, Accent);
+            var fillRt = fill.GetComponent<RectTransform>();
             fillRt.anchorMin = new Vector2(0f, 0f);
             fillRt.anchorMax = new Vector2(1f, 1f);
             fillRt.offsetMin = Vector2.zero;
@@ -310,14 +310,14 @@ namespace SpiritValeLootBeams
             handleAreaRt.offsetMin = new Vector2(8f, 0f);
             handleAreaRt.offsetMax = new Vector2(-8f, 0f);
 
-            var handleImg = Box(handleArea.transform, "Handle", 18f, 18f, 0.5f, 0.5f, 0, 0, Cream);
-            var handle = handleImg.GetComponent<RectTransform>();
-            handle.sizeDelta = new Vector2(18f, 18f);
+            var handle = Box(handleArea.transform, "Handle", 18f, 18f, 0.5f, 0.5f, 0, 0, Cream);
+            var handleRt = handle.GetComponent<RectTransform>();
+            handleRt.sizeDelta = new Vector2(18f, 18f);
 
             _volumeSlider = track.AddComponent<Slider>();
-            _volumeSlider.targetGraphic = handleImg.GetComponent<Image>();
+            _volumeSlider.targetGraphic = handle.GetComponent<Image>();
             _volumeSlider.fillRect = fillRt;
-            _volumeSlider.handleRect = handle;
+            _volumeSlider.handleRect = handleRt;
             _volumeSlider.direction = Slider.Direction.LeftToRight;
             _volumeSlider.minValue = 0f;
             // The range is 0–500 with whole numbers, so volume can be raised up to five times the
